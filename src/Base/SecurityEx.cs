@@ -1,0 +1,47 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace ObdaLin.Base
+{
+    public static class SecurityEx
+    {
+        private static readonly RandomNumberGenerator random = RandomNumberGenerator.Create();
+        private static readonly SHA256 sha256 = SHA256.Create();
+
+        /// <summary>
+        /// Metoda vygeneruje náhodný realativně bezpečný base 64 string.
+        /// </summary>
+        /// <returns>Náhodný base 64 string</returns>
+        public static string GetRandomBase64String()
+        {
+            byte[] randomBytes = GetRandomBytes(128);
+            return Convert.ToBase64String(sha256.ComputeHash(randomBytes));
+        }
+        internal static string GetPasswordHash(string password) => Convert.ToBase64String(sha256.ComputeHash(Encoding.UTF8.GetBytes(password)));
+        internal static byte[] GetRandomShaHash() => sha256.ComputeHash(GetRandomBytes(128));
+        private static byte[] GetRandomBytes(int count)
+        {
+            byte[] randbytes = new byte[128];
+            random.GetBytes(randbytes);
+            return randbytes;
+        }
+        /// <summary>
+        /// Metoda vygeneruje hash pro Cyvitec daného uživatele.
+        /// </summary>
+        /// <param name="userPublicToken">public token uživatele</param>
+        /// <param name="userShaKey">bajty unikátního hashkey</param>
+        /// <returns>hash</returns>
+        public static byte[] CyvitecHash(string userPublicToken, byte[] userShaKey, params object[] items)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (object obj in items)
+                if (obj != null)
+                    sb.Append(obj.ToString());
+            sb.Append(userPublicToken);
+            sb.Append(DateTime.Today.ToString("dd.MM.yyyy"));
+            HMACSHA256 hmaC = new HMACSHA256(userShaKey);
+            return hmaC.ComputeHash(Encoding.UTF8.GetBytes(sb.ToString()));
+        }
+    }
+}

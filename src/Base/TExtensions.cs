@@ -1,0 +1,13 @@
+using System;
+
+namespace ObdaLin.Base
+{
+    public static class TExtensions
+    {
+        public static T Also<T>(this T obj, Action act)
+        {
+            act();
+            return obj;
+        }
+    }
+}
