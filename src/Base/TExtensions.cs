@@ -4,9 +4,9 @@ namespace ObdaLin.Base
 {
     public static class TExtensions
     {
-        public static T Also<T>(this T obj, Action act)
+        public static T Also<T>(this T obj, Action onSuccess)
         {
-            act();
+            onSuccess();
             return obj;
         }
     }

@@ -7,7 +7,7 @@ using ObdaLin.Base;
 using ObdaLin.Entities;
 using ObdaLin.Entities.NotGeneratedFiles;
 using ObdaLin.Utils;
-using CyvitecSecurity = ObdaLin.Utils.CyvitecSecurity;
+using CyvitecSecurity = ObdaLin.CyvitecSecurity;
 
 namespace ObdaLin.Controllers
 {

@@ -289,7 +289,7 @@ namespace ObdaLin.Controllers
 
                         // The cache version is bumped only when the response succeeds, so clients
                         // refetch after a real change.
-                        return DataResponse(new HouseApp(house), licence.OwnerId).Also(onSuccess: () => {
+                        return DataResponse(new HouseApp(house), licence.Id).Also(onSuccess: () => {
                             Caches.Houses_IncVersion(licence.Id);
                         });
                     }

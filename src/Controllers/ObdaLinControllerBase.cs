@@ -21,7 +21,7 @@ namespace ObdaLin.Controllers
             db.Dispose();
         }
 
-        protected bool CheckRequest(out ErrorStatuses errorApiCode, CyvitecSecurity security, IApiEntity entity, out User userSender, PermissionLevel requiredPermissionLevel)
+        protected bool CheckRequest(out ErrorStatuses errorApiCode, CyvitecSecurity security, IApiEntity entity, out User userSender, PermissionLevel requiredPermissionLevel = PermissionLevel.StandardPermission)
         {
 
             userSender = GetUserSender(security);

@@ -1,0 +1,21 @@
+using Xunit;
+using static ObdaLin.Tests.Api;
+
+namespace ObdaLin.Tests
+{
+    public class UsersTests
+    {
+        [Fact]
+        public void OwnerRegistersAndLogsInOnlyWithTheRightPassword()
+        {
+            var owner = RegisterOwner();
+            Assert.NotEqual(0, owner.LicenceId);
+
+            var login = Post("/CyvitecUsers/Login", new { Email = owner.Email, Password = "heslo1" });
+            Assert.Equal(owner.Token, (string)login["data"]["publicToken"]);
+            Assert.Equal(3, (int)login["data"]["permissionLevel"]);
+
+            Assert.Equal(10001, Error(Post("/CyvitecUsers/Login", new { Email = owner.Email, Password = "spatne" })));
+        }
+    }
+}
