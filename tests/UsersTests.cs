@@ -17,5 +17,13 @@ namespace ObdaLin.Tests
 
             Assert.Equal(10001, Error(Post("/CyvitecUsers/Login", new { Email = owner.Email, Password = "spatne" })));
         }
+
+        [Fact]
+        public void RegistrationRefusesATakenEmailAndMismatchedPasswords()
+        {
+            var owner = RegisterOwner();
+            Assert.Equal(10002, Error(Post("/CyvitecUsers/Register", new { Email = owner.Email, Password = "heslo1", PasswordConf = "heslo1", Firstname = "Jan", Lastname = "Novak" })));
+            Assert.Equal(10003, Error(Post("/CyvitecUsers/Register", new { Email = NewEmail(), Password = "heslo1", PasswordConf = "heslo2", Firstname = "Jan", Lastname = "Novak" })));
+        }
     }
 }
