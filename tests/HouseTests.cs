@@ -40,6 +40,16 @@ namespace ObdaLin.Tests
         }
 
         [Fact]
+        public void AHouseOfAFullPermissionAdminBelongsToTheLicenceOwner()
+        {
+            var owner = RegisterOwner();
+            var (admin, _) = Invite(owner, true);
+            int houseId = CreateHouse(admin, "Roubenka", 2);
+            Assert.Contains(Call("/CyvitecHouse/FetchAll", owner, null)["data"], h => (int)h["id"] == houseId);
+            Assert.Equal("Roubenka", (string)Call("/CyvitecHouse/FetchDetails", owner, houseId, houseId)["data"]["name"]);
+        }
+
+        [Fact]
         public void AHouseWithAStayIsSoftDeletedAndAnUnusedOneRemoved()
         {
             var owner = RegisterOwner();

@@ -33,9 +33,9 @@ namespace ObdaLin.Controllers
                 {
                     try
                     {
-                        // The owner is always set from the authenticated user, whatever OwnerId
-                        // the client sent.
-                        house.OwnerId = currUser.Id;
+                        // The owner is always set to the owner of the authenticated user's licence,
+                        // whatever OwnerId the client sent.
+                        house.OwnerId = currUser.GetAssociatedLicence().OwnerId;
 
                         var standardEnt = house.ToStandardEntity();
                         db.Add(standardEnt);
