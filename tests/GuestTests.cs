@@ -22,6 +22,8 @@ namespace ObdaLin.Tests
             var found = Call("/CyvitecGuest/FetchGuestsBySearchPattern", owner, "Dvorak Jan 1985", "Dvorak Jan 1985")["data"];
             Assert.Equal(id, (int)found.Single()["id"]);
             Assert.Empty(Call("/CyvitecGuest/FetchGuestsBySearchPattern", owner, "Dvorak 1990", "Dvorak 1990")["data"]);
+            // A word with a digit that is no whole number is no year.
+            Assert.Equal(id, (int)Call("/CyvitecGuest/FetchGuestsBySearchPattern", owner, "Dvorak 1985a", "Dvorak 1985a")["data"].Single()["id"]);
             Assert.Equal(2, Call("/CyvitecGuest/FetchGuestsBySearchPattern", owner, "", "")["data"].Count());
         }
     }

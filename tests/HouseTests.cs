@@ -53,14 +53,17 @@ namespace ObdaLin.Tests
         public void AHouseWithAStayIsSoftDeletedAndAnUnusedOneRemoved()
         {
             var owner = RegisterOwner();
-            int used = CreateHouse(owner, "Obsazena", 2);
+            int used = CreateHouse(owner, "Obsazena", 2, 2);
             int unused = CreateHouse(owner, "Prazdna", 2);
-            CreateGroup(owner, "Skupina", RoomIds(owner, used)[0], "2027-03-01", "2027-03-03", CreateGuest(owner, "Jan", "Novak"));
+            var rooms = RoomIds(owner, used);
+            CreateGroup(owner, "Skupina", rooms[0], "2027-03-01", "2027-03-03", CreateGuest(owner, "Jan", "Novak"));
 
             Assert.Null(Error(Call("/CyvitecHouse/Delete", owner, used, used)));
             Assert.Null(Error(Call("/CyvitecHouse/Delete", owner, unused, unused)));
             Assert.Empty(Call("/CyvitecHouse/FetchAll", owner, null)["data"]);
             Assert.Equal(true, Sql("SELECT IsDeleted FROM House WHERE Id = @p0", used));
+            Assert.Equal(true, Sql("SELECT IsDeleted FROM Room WHERE Id = @p0", rooms[0]));
+            Assert.Null(Sql("SELECT Id FROM Room WHERE Id = @p0", rooms[1]));
             Assert.Null(Sql("SELECT Id FROM House WHERE Id = @p0", unused));
         }
     }

@@ -1,3 +1,7 @@
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 using static ObdaLin.Tests.Api;
 
@@ -16,6 +20,11 @@ namespace ObdaLin.Tests
             Assert.Equal(3, (int)login["data"]["permissionLevel"]);
 
             Assert.Equal(10001, Error(Post("/CyvitecUsers/Login", new { Email = owner.Email, Password = "spatne" })));
+
+            // Owners registering at once all get an account.
+            var replies = Task.WhenAll(Enumerable.Range(0, 200).Select(_ => Client.PostAsync("/CyvitecUsers/Register",
+                new StringContent($"{{\"Email\": \"{NewEmail()}\", \"Password\": \"heslo1\", \"PasswordConf\": \"heslo1\"}}", Encoding.UTF8, "application/json")))).Result;
+            Assert.All(replies, reply => Assert.True(reply.IsSuccessStatusCode));
         }
 
         [Fact]

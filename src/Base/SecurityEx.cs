@@ -7,7 +7,6 @@ namespace ObdaLin.Base
     public static class SecurityEx
     {
         private static readonly RandomNumberGenerator random = RandomNumberGenerator.Create();
-        private static readonly SHA256 sha256 = SHA256.Create();
 
         /// <summary>
         /// Metoda vygeneruje náhodný realativně bezpečný base 64 string.
@@ -16,10 +15,10 @@ namespace ObdaLin.Base
         public static string GetRandomBase64String()
         {
             byte[] randomBytes = GetRandomBytes(128);
-            return Convert.ToBase64String(sha256.ComputeHash(randomBytes));
+            return Convert.ToBase64String(SHA256.HashData(randomBytes));
         }
-        internal static string GetPasswordHash(string password) => Convert.ToBase64String(sha256.ComputeHash(Encoding.UTF8.GetBytes(password)));
-        internal static byte[] GetRandomShaHash() => sha256.ComputeHash(GetRandomBytes(128));
+        internal static string GetPasswordHash(string password) => Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes(password)));
+        internal static byte[] GetRandomShaHash() => SHA256.HashData(GetRandomBytes(128));
         private static byte[] GetRandomBytes(int count)
         {
             byte[] randbytes = new byte[128];
@@ -40,8 +39,7 @@ namespace ObdaLin.Base
                     sb.Append(obj.ToString());
             sb.Append(userPublicToken);
             sb.Append(DateTime.Today.ToString("dd.MM.yyyy"));
-            HMACSHA256 hmaC = new HMACSHA256(userShaKey);
-            return hmaC.ComputeHash(Encoding.UTF8.GetBytes(sb.ToString()));
+            return HMACSHA256.HashData(userShaKey, Encoding.UTF8.GetBytes(sb.ToString()));
         }
     }
 }

@@ -102,11 +102,11 @@ namespace ObdaLin.Controllers
                 {
                     Licence licence = userSender.GetAssociatedLicence();
 
-                    // A user counts as an admin only through their first invitation, so later
-                    // invitations never change the result.
+                    // A user counts as an admin only through their first invitation (by id) that
+                    // is not cancelled, as in User.GetAssociatedLicence.
                     var admins = db.User
-                        .Where(u => u.AdminInvitation.Any() && u.AdminInvitation.First().LicenceId == licence.Id &&
-                        !u.AdminInvitation.First().IsCancelled)
+                        .Where(u => u.AdminInvitation.Any(ai => !ai.IsCancelled) &&
+                        u.AdminInvitation.Where(ai => !ai.IsCancelled).OrderBy(ai => ai.Id).First().LicenceId == licence.Id)
                         .ToList();
 
                     return DataResponse(admins, licence.Id);

@@ -122,6 +122,9 @@ namespace ObdaLin.Controllers
                             }
 
                             var houseId = db.Room.First(r => r.Id == model.AddedEditedSleeps.First().RoomId).HouseId;
+                            // As in Create, all the stays must be in rooms of one house.
+                            if (model.AddedEditedSleeps.Any(sl => db.Room.First(r => r.Id == sl.RoomId).HouseId != houseId))
+                                return ErrorResponse(ErrorStatuses.InvalidDataRequest);
                             if (FinalCapacityCheck(model.AddedEditedSleeps, houseId, groupInDb.Id, model.DeletedSleeps))
                             {
                                 foreach (var addedSleep in model.AddedEditedSleeps.Where(s => s.Id == 0).ToList())

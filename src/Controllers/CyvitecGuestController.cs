@@ -153,7 +153,7 @@ namespace ObdaLin.Controllers
                         db.Guest.Where(g => 
                             g.CreatedUnderLicence == licence.Id && 
                             (birthYear == null || g.BirthDate.ToString().Contains(birthYear.ToString())) &&
-                            (g.Lastname.Contains(lastname) || g.Firstname.Contains(firstname) ||
+                            (lastname == null || g.Lastname.Contains(lastname) || g.Firstname.Contains(firstname) ||
                              g.Lastname.Contains(firstname) || g.Firstname.Contains(lastname))) :
 
                         db.Guest.Where(g => g.CreatedUnderLicence == licence.Id).OrderByDescending(g => g.Id);                    
@@ -186,9 +186,9 @@ namespace ObdaLin.Controllers
             foreach (var part in searchParts)
             {
                 // Any word containing a digit is treated as the year. A later numeric word
-                // replaces an earlier one.
+                // replaces an earlier one; a word that is no whole number is skipped.
                 if (Regex.IsMatch(part, @"\d+"))
-                    birthYear = int.Parse(part);
+                    birthYear = int.TryParse(part, out int year) ? year : birthYear;
                 else
                 {
                     // A word counts as a firstname only if it is in the list and a lastname has

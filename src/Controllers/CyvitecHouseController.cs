@@ -390,9 +390,9 @@ namespace ObdaLin.Controllers
         /// <param name="rooms"></param>
         private void DeleteUnusedRoomsOrSoftDelete(IEnumerable<Room> rooms)
         {
-            // Only rooms already flagged IsDeleted are handled here. Rooms still in use are left
-            // untouched, and IsHouseUnused then decides whether the house itself can go.
-            foreach(var _r in rooms.Where(_r => _r.IsDeleted))
+            // Only rooms not yet flagged IsDeleted are handled here. Rooms already soft-deleted
+            // are left untouched, and IsHouseUnused then decides whether the house itself can go.
+            foreach(var _r in rooms.Where(_r => !_r.IsDeleted))
                 DeleteUnusedRoomOrSoftDelete(_r);
         }
 

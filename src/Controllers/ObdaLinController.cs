@@ -54,7 +54,7 @@ namespace ObdaLin.Controllers
                 str.Append(userSender.PublicToken);
                 str.Append(DateTime.Today.ToString("dd.MM.yyyy"));
 
-                requestBytes = new HMACSHA256(userSender.Shakey).ComputeHash(Encoding.UTF8.GetBytes(str.ToString()));
+                requestBytes = HMACSHA256.HashData(userSender.Shakey, Encoding.UTF8.GetBytes(str.ToString()));
             }
             else
             {
@@ -80,10 +80,11 @@ namespace ObdaLin.Controllers
                     break;
                 case PermissionLevel.FullPermission:
                     // Users below the required level pass only through their first admin
-                    // invitation; First throws if the user has none.
+                    // invitation that is not cancelled, else the first one; First throws if the
+                    // user has none.
                     if(userSender.GetPermissionLevel() < PermissionLevel.FullPermission)
                     {
-                        AdminInvitation invitation = userSender.AdminInvitation.First();
+                        AdminInvitation invitation = userSender.AdminInvitation.OrderBy(ai => ai.IsCancelled).First();
 
                         //Check if permission has been cancelled
                         if(invitation.IsCancelled)

@@ -79,8 +79,9 @@ namespace ObdaLin.Controllers
                 case PermissionLevel.FullPermission:
                     if (userSender.GetPermissionLevel() < PermissionLevel.FullPermission)
                     {
-                        // Below the required level, the user's first admin invitation decides.
-                        var ai = userSender.AdminInvitation.First();
+                        // Below the required level, the user's first admin invitation that is not
+                        // cancelled decides, else the first one.
+                        var ai = userSender.AdminInvitation.OrderBy(a => a.IsCancelled).First();
                         if (ai.IsCancelled)
                         {
                             errorApiCode = ErrorStatuses.AdminPermissionCancelled;

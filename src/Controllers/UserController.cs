@@ -11,6 +11,10 @@ namespace ObdaLin.Controllers
     public class UserController : Controller
     {
         private Cyvitec2Context db = new Cyvitec2Context();
+        protected override void Dispose(bool disposing)
+        {
+            db.Dispose();
+        }
         public IActionResult RefuseInvitation(string registerToken)
         {
             AdminInvitation inv = db.AdminInvitation.FirstOrDefault(ai => ai.PublicToken == registerToken);

@@ -27,16 +27,18 @@ namespace ObdaLin.Entities
 		/// </summary>
 		private static int GetEntityVersion(Dictionary<int, int> entityDict, int licId)
         {
-			if (entityDict.ContainsKey(licId)) return entityDict[licId];
-			else
-			{
-				entityDict[licId] = 0;
-				return 0;
-			}
+			// Requests run on several threads at once, so each read and increment holds the lock.
+			lock (entityDict)
+				if (entityDict.ContainsKey(licId)) return entityDict[licId];
+				else
+				{
+					entityDict[licId] = 0;
+					return 0;
+				}
         }
 		/// <summary>
 		/// The first increment of an unknown licence gives 1. Example: 0 becomes 1, 5 becomes 6.
 		/// </summary>
-		private static void IncVersion(Dictionary<int, int> entityDict, int licId) => entityDict[licId] = GetEntityVersion(entityDict, licId) + 1;
+		private static void IncVersion(Dictionary<int, int> entityDict, int licId) { lock (entityDict) entityDict[licId] = GetEntityVersion(entityDict, licId) + 1; }
 	}
 }

@@ -55,15 +55,15 @@ namespace ObdaLin.Entities {
 		public AdminInvitation GetValidAdminInvitation() => AdminInvitation.Where(ai => !ai.IsCancelled).First();
 
 		/// <summary>
-		/// Owning a licence takes precedence. Otherwise only the first invitation in the collection
-		/// decides the level.
+		/// Owning a licence takes precedence. Otherwise the first invitation that is not cancelled
+		/// decides the level, as in GetAssociatedLicence.
 		/// </summary>
 		public PermissionLevel GetPermissionLevel()
         {
 			if (Licence != null) return PermissionLevel.LicenceOwner;
 			else
 			{
-				AdminInvitation ai = AdminInvitation.FirstOrDefault();
+				AdminInvitation ai = AdminInvitation.FirstOrDefault(a => !a.IsCancelled);
 				if (ai is null || ai.IsCancelled) return PermissionLevel.NoPermission;
 				else if (ai.HasFullPermission) return PermissionLevel.FullPermission;
 				else return PermissionLevel.StandardPermission;

@@ -30,7 +30,7 @@ namespace ObdaLin.Utils
 
 				// This uses a fresh context, so the save does not depend on the state of the
 				// caller's context.
-				var context = new Cyvitec2Context();
+				using var context = new Cyvitec2Context();
 				context.ErrorLog.Add(errLog);
 				context.SaveChanges();
 			}

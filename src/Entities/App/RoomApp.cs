@@ -48,8 +48,7 @@ namespace ObdaLin.Entities.App
             stringToSign.Append(userPublicToken);
             stringToSign.Append(DateTime.Today.ToString("dd.MM.yyyy")); //During day must not fail hash
 
-            return new HMACSHA256(userShaKey)
-                .ComputeHash(Encoding.UTF8.GetBytes(stringToSign.ToString()));
+            return HMACSHA256.HashData(userShaKey, Encoding.UTF8.GetBytes(stringToSign.ToString()));
         }
 
         /// <summary>
