@@ -10,7 +10,7 @@ fi
 if ! mariadb-admin ping --silent >/dev/null 2>&1; then
     # mariadbd itself, not mysqld_safe: that one won't start while a stale pid file left by an
     # ended run names a live process, and it sends the server's messages to a syslog that isn't there.
-    mkdir -p /run/mysqld && chown mysql:mysql /run/mysqld
+    mkdir -p /run/mysqld && chown mysql:mysql /run/mysqld && rm -f /run/mysqld/mysqld.pid
     setsid mariadbd --user=mysql >/var/lib/mysql/setup.log 2>&1 < /dev/null &
     for i in $(seq 60); do mariadb-admin ping --silent >/dev/null 2>&1 && break; sleep 1; done
     mariadb-admin ping --silent >/dev/null 2>&1 || { cat /var/lib/mysql/setup.log >&2; exit 1; }
