@@ -7,7 +7,6 @@ using ObdaLin.Base;
 using ObdaLin.Entities;
 using ObdaLin.Entities.NotGeneratedFiles;
 using ObdaLin.Utils;
-using CyvitecSecurity = ObdaLin.CyvitecSecurity;
 
 namespace ObdaLin.Controllers
 {
