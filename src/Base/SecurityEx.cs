@@ -21,7 +21,7 @@ namespace ObdaLin.Base
         internal static byte[] GetRandomShaHash() => SHA256.HashData(GetRandomBytes(128));
         private static byte[] GetRandomBytes(int count)
         {
-            byte[] randbytes = new byte[128];
+            byte[] randbytes = new byte[count];
             random.GetBytes(randbytes);
             return randbytes;
         }

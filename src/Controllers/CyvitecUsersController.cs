@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using ObdaLin.Base;
@@ -49,7 +50,7 @@ namespace ObdaLin.Controllers
             catch (Exception ex)
             {
                 ErrorLogger.Log(ex, "CyvitecUsers/Register");
-                return StatusCode(500);
+                return StatusCode(StatusCodes.Status500InternalServerError);
             }
         }
 
@@ -74,7 +75,7 @@ namespace ObdaLin.Controllers
             catch (Exception ex)
             {
                 ErrorLogger.Log(ex, "CyvitecUsers/Login");
-                return StatusCode(500);
+                return StatusCode(StatusCodes.Status500InternalServerError);
             }
         }
     }

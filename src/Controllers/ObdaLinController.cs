@@ -41,7 +41,7 @@ namespace ObdaLin.Controllers
 
             if (userSender == null)
             {
-                errorHttpCode = 401;    //Unauthorized
+                errorHttpCode = StatusCodes.Status401Unauthorized;
                 return false;
             }
 
@@ -65,7 +65,7 @@ namespace ObdaLin.Controllers
             // an empty token always fails even if the hash matched.
             if(string.IsNullOrEmpty(security.UserPublicToken) || Convert.ToBase64String(requestBytes) != security.RequestHash)
             {
-                errorHttpCode = 401;     //Unauthorized
+                errorHttpCode = StatusCodes.Status401Unauthorized;
                 return false;
             }
 
@@ -74,7 +74,7 @@ namespace ObdaLin.Controllers
                 case PermissionLevel.LicenceOwner:
                     if (userSender.GetPermissionLevel() != PermissionLevel.LicenceOwner)
                     {
-                        errorHttpCode = 466;   //Operation not Allowed
+                        errorHttpCode = (int)ApiHttpErrors.OperationNotAllowed;
                         return false;
                     }
                     break;
@@ -89,14 +89,14 @@ namespace ObdaLin.Controllers
                         //Check if permission has been cancelled
                         if(invitation.IsCancelled)
                         {
-                            errorHttpCode = 465;  //Admin permission cancelled
+                            errorHttpCode = (int)ApiHttpErrors.AdminPermissionCancelled;
                             return false;
                         }
 
                         //Check if permission level is less than full permission
                         if(!invitation.HasFullPermission)
                         {
-                            errorHttpCode = 466;  //Operation not Allowed
+                            errorHttpCode = (int)ApiHttpErrors.OperationNotAllowed;
                             return false;
                         }
                     }
@@ -110,7 +110,7 @@ namespace ObdaLin.Controllers
 
                         if(invitation.IsCancelled)
                         {
-                            errorHttpCode = 465;  //Admin permission cancelled
+                            errorHttpCode = (int)ApiHttpErrors.AdminPermissionCancelled;
                             return false;
                         }
                     }
@@ -120,11 +120,11 @@ namespace ObdaLin.Controllers
             //Check if licence is expired
             if(userSender.GetAssociatedLicence().ExpireDate < DateTime.Today)
             {
-                errorHttpCode = 467;   //Licence expired
+                errorHttpCode = (int)ApiHttpErrors.LicenceExpired;
                 return false;
             }
 
-            errorHttpCode = 200;
+            errorHttpCode = StatusCodes.Status200OK;
             return true;
         }
 

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using System;
@@ -124,7 +125,7 @@ namespace ObdaLin.Controllers
 
         protected JsonResult ErrorResponse(ErrorStatuses status) {
             // Every error response uses status 500.
-            Response.StatusCode = 500;
+            Response.StatusCode = StatusCodes.Status500InternalServerError;
             return Json(new ErrorResponse(status));
         }
 
