@@ -14,8 +14,7 @@ namespace ObdaLin.Base
         /// <returns>Náhodný base 64 string</returns>
         public static string GetRandomBase64String()
         {
-            byte[] randomBytes = GetRandomBytes(128);
-            return Convert.ToBase64String(SHA256.HashData(randomBytes));
+            return Convert.ToBase64String(SHA256.HashData(GetRandomBytes(128)));
         }
         internal static string GetPasswordHash(string password) => Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes(password)));
         internal static byte[] GetRandomShaHash() => SHA256.HashData(GetRandomBytes(128));

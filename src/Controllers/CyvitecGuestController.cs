@@ -22,9 +22,7 @@ namespace ObdaLin.Controllers
 
             try
             {
-                ErrorStatuses errorStatus;
-
-                if (CheckRequest(out errorStatus, security, guest, out user, PermissionLevel.StandardPermission))
+                if (CheckRequest(out var errorStatus, security, guest, out user, PermissionLevel.StandardPermission))
                 {
                     Licence userLicence = user.GetAssociatedLicence();
                     // The licence always comes from the authenticated user, never from the request
@@ -54,9 +52,7 @@ namespace ObdaLin.Controllers
 
             try
             {
-                ErrorStatuses errorStatus;
-
-                if (CheckRequest(out errorStatus, security, guest, out user, PermissionLevel.StandardPermission))
+                if (CheckRequest(out var errorStatus, security, guest, out user, PermissionLevel.StandardPermission))
                 {
                     Licence userLicence = user.GetAssociatedLicence();
                     var dbGuest = db.Guest.FirstOrDefault(g => g.Id == guest.Id);
@@ -70,10 +66,9 @@ namespace ObdaLin.Controllers
                         // edit cannot move a guest to another licence.
                         guest.CreatedUnderLicence = userLicence.Id;
 
-                        var entry = db.Entry(dbGuest);
                         // Copies the posted scalar values onto the tracked row, so the update goes
                         // through the entity loaded from the database.
-                        entry.CurrentValues.SetValues(guest);
+                        db.Entry(dbGuest).CurrentValues.SetValues(guest);
 
                         db.SaveChanges();
 
@@ -99,12 +94,9 @@ namespace ObdaLin.Controllers
 
             try
             {
-                ErrorStatuses errorStatus;
                 // Wraps the bare id so CheckRequest can validate it the same way as an entity
                 // body.
-                var requestData = new PseudoEntityHash(id);
-
-                if (CheckRequest(out errorStatus, security, requestData, out user, PermissionLevel.StandardPermission))
+                if (CheckRequest(out var errorStatus, security, new PseudoEntityHash(id), out user, PermissionLevel.StandardPermission))
                 {
                     Licence licence = user.GetAssociatedLicence();
                     var guest = db.Guest.FirstOrDefault(g => g.Id == id);
@@ -136,16 +128,10 @@ namespace ObdaLin.Controllers
 
             try
             {
-                ErrorStatuses errorStatus;
-                var requestData = new PseudoEntityHash(searchPattern);
-
-                if (CheckRequest(out errorStatus, security, requestData, out user, PermissionLevel.StandardPermission))
+                if (CheckRequest(out var errorStatus, security, new PseudoEntityHash(searchPattern), out user, PermissionLevel.StandardPermission))
                 {
                     Licence licence = user.GetAssociatedLicence();
-                    var searchParts = AutoGetSearchPatternParts(searchPattern);
-                    var firstname = searchParts.Item1;
-                    var lastname = searchParts.Item2;
-                    var birthYear = searchParts.Item3;
+                    var (firstname, lastname, birthYear) = AutoGetSearchPatternParts(searchPattern);
                     // An empty pattern returns the licence's newest guests by id. A non-empty
                     // pattern filters by name and optional year with no ordering.
                     var guests = !string.IsNullOrWhiteSpace(searchPattern) ?

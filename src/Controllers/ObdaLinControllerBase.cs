@@ -55,10 +55,9 @@ namespace ObdaLin.Controllers
                 computedHash = entity.GetEntityHash(userSender.Shakey, security.UserPublicToken);
             }
 
-            var compareHash = Convert.ToBase64String(computedHash);
             // Only surrounding whitespace on the sent hash is ignored; the Base64 text must
             // otherwise match exactly.
-            if (compareHash != security.RequestHash.Trim())
+            if (Convert.ToBase64String(computedHash) != security.RequestHash.Trim())
             {
                 errorApiCode = ErrorStatuses.WrongRequestHash;
                 return false;
@@ -130,7 +129,7 @@ namespace ObdaLin.Controllers
         }
 
         protected JsonResult OkResponse(int licenceId) {
-            return Json(new DataResponse<object>(default(object), licenceId));
+            return Json(new DataResponse<object>(null, licenceId));
         }
         protected JsonResult DataResponse<TData>(TData data, int licenceId) {
             return Json(new DataResponse<TData>(data, licenceId));
