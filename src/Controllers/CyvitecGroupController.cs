@@ -27,7 +27,7 @@ namespace ObdaLin.Controllers
                     gr.CreatedUnderLicence = licence.Id;
                     gr.Name = string.IsNullOrWhiteSpace(gr.Name) ? null : gr.Name;
 
-                    int createdHouseId = 0;
+                    int houseId = 0;
                     foreach (var sl in gr.Sleep)
                     {
                         sl.CreatedUnderLicence = licence.Id;
@@ -38,9 +38,9 @@ namespace ObdaLin.Controllers
                         var room = db.Room.Include(r => r.House).FirstOrDefault(r => r.Id == sl.RoomId);
                         if ((room?.House?.OwnerId ?? 0) == licence.OwnerId)
                         {
-                            if (createdHouseId == 0)
-                                createdHouseId = room.HouseId;
-                            else if (createdHouseId != room.HouseId)
+                            if (houseId == 0)
+                                houseId = room.HouseId;
+                            else if (houseId != room.HouseId)
                                 return ErrorResponse(ErrorStatuses.InvalidDataRequest);
                         }
                         else return ErrorResponse(ErrorStatuses.InvalidDataRequest);
@@ -51,7 +51,7 @@ namespace ObdaLin.Controllers
                         pay.CreatedUnderLicence = licence.Id;
                     }
 
-                    if (!FinalCapacityCheck(gr.Sleep, createdHouseId))
+                    if (!FinalCapacityCheck(gr.Sleep, houseId))
                         return ErrorResponse(ErrorStatuses.Group_OverCapacity);
 
                     db.Group.Add(gr);
@@ -223,15 +223,15 @@ namespace ObdaLin.Controllers
                 if (CheckRequest(out var errorStatus, security, new PseudoEntityHash(groupId), out user))
                 {
                     var licence = user.GetAssociatedLicence();
-                    var se = db.Group
+                    var groupInDb = db.Group
                         .Include(g => g.Payment)
                         .Include(g => g.Sleep)
                             .ThenInclude(sl => sl.Room)
                         .FirstOrDefault(g => g.Id == groupId);
 
-                    if (se == null || se.CreatedUnderLicence == licence.Id)
+                    if (groupInDb == null || groupInDb.CreatedUnderLicence == licence.Id)
                     {
-                        return DataResponse(se, licence.Id);
+                        return DataResponse(groupInDb, licence.Id);
                     }
                     else
                     {
@@ -336,7 +336,7 @@ namespace ObdaLin.Controllers
                         Dictionary<DateTime, int> freeCapacityPerDay = new Dictionary<DateTime, int>();
                         int freeCapacity = room.Capacity;
 
-                        Func<IEnumerable<Sleep>, int, List<Sleep>> fs = (sleeps, currRoomId) =>
+                        Func<IEnumerable<Sleep>, int, List<Sleep>> overlappingSleeps = (sleeps, currRoomId) =>
                             sleeps.Where(s => s.RoomId == currRoomId &&
                                 (frr.IgnoreGroupId == 0 || s.GroupId != frr.IgnoreGroupId) &&
                                 (frr.DeletedSleeps == null || !frr.DeletedSleeps.Contains(s.Id)) &&
@@ -344,7 +344,7 @@ namespace ObdaLin.Controllers
                             ).ToList();
 
 
-                        foreach (var curSl in fs(db.Sleep, room.Id).Union(addingSleeps == null ? new List<Sleep>() : fs(addingSleeps, room.Id)))
+                        foreach (var curSl in overlappingSleeps(db.Sleep, room.Id).Union(addingSleeps == null ? new List<Sleep>() : overlappingSleeps(addingSleeps, room.Id)))
                         {
                             for (DateTime curDate = curSl.FromDate; curDate < curSl.ToDate; curDate = curDate.AddDays(1))
                             {

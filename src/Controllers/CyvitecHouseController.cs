@@ -378,8 +378,8 @@ namespace ObdaLin.Controllers
         /// <returns></returns>
         private bool IsHouseUnused(House house)
         {
-            foreach (var _r in house.Room)
-                if (!IsRoomUnused(_r))
+            foreach (var room in house.Room)
+                if (!IsRoomUnused(room))
                     return false;
             return true;
         }
@@ -392,8 +392,8 @@ namespace ObdaLin.Controllers
         {
             // Only rooms not yet flagged IsDeleted are handled here. Rooms already soft-deleted
             // are left untouched, and IsHouseUnused then decides whether the house itself can go.
-            foreach(var _r in rooms.Where(_r => !_r.IsDeleted))
-                DeleteUnusedRoomOrSoftDelete(_r);
+            foreach(var room in rooms.Where(r => !r.IsDeleted))
+                DeleteUnusedRoomOrSoftDelete(room);
         }
 
         /// <summary>

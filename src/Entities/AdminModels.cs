@@ -19,8 +19,8 @@ namespace ObdaLin.Entities
 			// Concatenates each id and flag with no separator, in list order. For example, ids 1
 			// and 2 with flags True and False give "1True2False". Reordering the list changes the
 			// hash.
-			var entEnum = string.Join("", EditModels.Select(em => $"{em.AdminInvitationId}{em.HasFullPermission}"));
-			return SecurityEx.CyvitecHash(userPublicToken, userShaKey, entEnum);
+			var joinedEdits = string.Join("", EditModels.Select(em => $"{em.AdminInvitationId}{em.HasFullPermission}"));
+			return SecurityEx.CyvitecHash(userPublicToken, userShaKey, joinedEdits);
 		}
 	}
 
